@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security;
+using System.Threading;
+using ClipboardLib.Sta;
+using SafeLib.Data;
+
+namespace ClipboardLib
+{
+	public class TempClipboardItem : IDisposable
+	{
+		private static readonly object s_SnycRoot = new object();
+
+		private static readonly ISet<TempClipboardItem> s_Items = new HashSet<TempClipboardItem>();
+
+		private IntPtr _wndPtr;
+
+		internal bool ClipboardOverwrittenByOtherObject { private get; set; }
+
+		public TempClipboardItem(IntPtr wndPtr)
+		{
+			_wndPtr = wndPtr;
+
+			lock (s_SnycRoot)
+			{
+				s_Items.Add(this);
+			}
+		}
+
+		public void Dispose()
+		{
+			Clear();
+
+			lock (s_SnycRoot)
+			{
+				s_Items.Remove(this);
+			}
+		}
+
+		public void AddString(string stringToAdd)
+		{
+			BlockCleaningClipboardByOtherObjects(this);
+
+			lock (s_SnycRoot)
+			{
+				ClipboardOverwrittenByOtherObject = false;
+				SetText(stringToAdd);
+			}
+		}
+
+		public void AddPassword(Password password)
+		{
+			BlockCleaningClipboardByOtherObjects(this);
+
+			lock (s_SnycRoot)
+			{
+				ClipboardOverwrittenByOtherObject = false;
+				SetText(password);
+			}
+		}
+
+		public void AddPassword(SecureString secureString)
+		{
+			BlockCleaningClipboardByOtherObjects(this);
+
+			lock (s_SnycRoot)
+			{
+				ClipboardOverwrittenByOtherObject = false;
+				var password = new Password((Safe)null);
+				password.SetSecureText(secureString);
+				SetText(password);
+			}
+		}
+
+		private void SetText(Password password)
+		{
+			var helper = new SetClipboardHelper(_wndPtr, "", password);
+			helper.Go();
+		}
+
+		private void SetText(string text)
+		{
+			var helper = new SetClipboardHelper(_wndPtr, text, null);
+			helper.Go();
+		}
+
+		private void ClearClipboard()
+		{
+			var helper = new SetClipboardHelper(_wndPtr, null, null);
+			helper.Reset();
+		}
+
+		private static void BlockCleaningClipboardByOtherObjects(TempClipboardItem ignotedTempClipboardItem)
+		{
+			lock (s_SnycRoot)
+			{
+				foreach (TempClipboardItem item in s_Items.Where(item => item != ignotedTempClipboardItem))
+				{
+					item.ClipboardOverwrittenByOtherObject = true;
+				}
+			}
+		}
+
+		public void Clear()
+		{
+			if (ClipboardOverwrittenByOtherObject)
+				return;
+
+			Thread.Sleep(500);
+
+			lock (s_SnycRoot)
+			{
+				string data = DateTime.Now.Ticks.ToString();
+				for (int i = 0; i < 4; i++) data += DateTime.Now.Ticks.ToString();
+				SetText(data);
+
+				ClearClipboard();
+			}
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Help
+{
+    public interface ITranslator
+    {
+        string Translate(string str);
+    }
+}
