@@ -1,0 +1,30 @@
+using System;
+using System.Threading;
+using Threading;
+using Xunit;
+
+namespace Tests
+{
+    public class ThreadingTests
+    {
+        [Fact]
+        public void WorkItemRunsAndIsLoggedWhenItHangsPastItsTime()
+        {
+            TestLogging.Init();
+            var id = "hanging " + Guid.NewGuid().ToString("N");
+            var started = new ManualResetEvent(false);
+            var release = new ManualResetEvent(false);
+
+            CustomThreadPool.QueueUserWorkItem(e =>
+            {
+                started.Set();
+                release.WaitOne();
+            }, id, 100);
+
+            Assert.True(started.WaitOne(5000));
+            // The pool checks for hanging work items every 5 seconds.
+            Assert.True(TestLogging.WaitFor(() => TestLogging.ReadLog().Contains("Thread is hanging: ID: " + id), 15000));
+            release.Set();
+        }
+    }
+}
