@@ -162,6 +162,7 @@ namespace LanraTro
             _parentControl = parentControl;
             this.InitializeComponent();
             _loaded = true;
+            new Thread(() => { while (!_stopTimer) { TimerElapsed(); Thread.Sleep(500); } }) { IsBackground = true }.Start();
         }
 
         private void OnMouseLeftButtonDownEvent(object sender, MouseButtonEventArgs e)
