@@ -165,7 +165,7 @@ namespace Help
             {
                 return false;
             }
-            if (info.Extension.ToUpper().Equals(PathHelper.SAFE_FILE_POSTFIX))
+            if (!info.Extension.Equals(PathHelper.SAFE_FILE_POSTFIX, StringComparison.OrdinalIgnoreCase))
             {
                 return false;
             }

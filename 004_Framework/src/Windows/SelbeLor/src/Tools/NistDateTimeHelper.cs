@@ -1,6 +1,7 @@
 using AbCommons.Internet;
 using Log;
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
@@ -103,6 +104,11 @@ namespace Help
                 "ntp-nist.ldsbc.edu",
                 "nist1-la.ustiming.org"
             };
+            string configuredServers = ConfigurationManager.AppSettings["NistServers"];
+            if (configuredServers != null)
+            {
+                nistServers = Array.ConvertAll(configuredServers.Split(','), server => server.Trim());
+            }
 
             // Try 5 times
             for (int i = 0; i < 5; i++)
