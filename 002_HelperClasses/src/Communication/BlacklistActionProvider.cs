@@ -3,6 +3,7 @@ using System.Windows;
 using System.Security.Cryptography;
 using System.Diagnostics.Contracts;
 using System.Runtime.CompilerServices;
+using Apm;
 
 namespace ClipboardBase
 {
