@@ -206,14 +206,15 @@ namespace LanraTro
             MoveCursorToRight();
         }
 
+        // A click on the cursor itself leaves it where it is.
         public void PlaceCursorAtLeftOfControl(SecureTextBoxCharacterControl control)
         {
-            PlaceCursorAt(Characters.IndexOf(control));
+            PlaceCursorAt(control == _cursor ? CursorIndex : Characters.IndexOf(control));
         }
 
         public void PlaceCursorAtRightOfControl(SecureTextBoxCharacterControl control)
         {
-            PlaceCursorAt(Characters.IndexOf(control) + 1);
+            PlaceCursorAt(control == _cursor ? CursorIndex : Characters.IndexOf(control) + 1);
         }
 
         public void PlaceCursorAtRight(SecureTextBoxCharacterControl control)
