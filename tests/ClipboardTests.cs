@@ -1,5 +1,4 @@
 using System;
-using System.Security;
 using System.Threading;
 using System.Windows.Forms;
 using ClipboardLib;
@@ -70,17 +69,12 @@ namespace Tests
         [Fact]
         public void AddedPasswordTakesTheClipboard()
         {
-            var password = new SecureString();
-            foreach (char c in "secret")
-            {
-                password.AppendChar(c);
-            }
             using (var item = new TempClipboardItem(IntPtr.Zero))
             {
                 item.AddString("before");
                 Assert.True(ClipboardBecomes(t => t == "before"));
 
-                item.AddPassword(password);
+                item.AddPassword(HashTests.Secure("secret"));
 
                 // Mono keeps the string that SetClipboardHelper wipes, so only the length is the password's here.
                 Assert.True(ClipboardBecomes(t => t.Length == "secret".Length));

@@ -8,7 +8,7 @@ namespace Tests
 {
     public class HashTests
     {
-        private static SecureString Secure(string text)
+        internal static SecureString Secure(string text)
         {
             var secureString = new SecureString();
             foreach (char c in text)
