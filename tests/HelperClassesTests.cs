@@ -15,6 +15,45 @@ namespace Tests
     [Collection("Clipboard")]
     public class HelperClassesTests
     {
+        private class FailingOnceStaHelper : StaHelper
+        {
+            public readonly List<string> Calls = new List<string>();
+            public readonly ManualResetEvent Succeeded = new ManualResetEvent(false);
+
+            protected override void Work()
+            {
+                Record("Work");
+            }
+
+            protected override void Clear()
+            {
+                Record("Clear");
+            }
+
+            private void Record(string call)
+            {
+                lock (Calls)
+                {
+                    Calls.Add(call);
+                    if (Calls.Count == 1)
+                    {
+                        throw new InvalidOperationException(call);
+                    }
+                }
+                Succeeded.Set();
+            }
+        }
+
+        [Fact]
+        public void StaHelperRetriesAFailedClear()
+        {
+            var helper = new FailingOnceStaHelper();
+
+            helper.Reset();
+            Assert.True(helper.Succeeded.WaitOne(5000));
+            Assert.Equal(new[] { "Clear", "Clear" }, helper.Calls);
+        }
+
         [Fact]
         public void ClipboardMonitorsRetrieverReportsTheClipboardOwner()
         {

@@ -54,6 +54,10 @@ namespace ClipboardBase
                     Work();
                 }
             }
+            catch (Exception)
+            {
+                // An exception left on this background thread would end the process.
+            }
             finally
             {
                 _complete.Set();
@@ -76,8 +80,12 @@ namespace ClipboardBase
                         throw;
                     }
                     Thread.Sleep(1000);
-                    Work();
+                    Clear();
                 }
+            }
+            catch (Exception)
+            {
+                // An exception left on this background thread would end the process.
             }
             finally
             {

@@ -42,6 +42,10 @@ namespace ClipboardLib.Sta
 					Thread.Sleep(1000); Work();
 				}
 			}
+			catch (Exception)
+			{
+				// An exception left on this background thread would end the process.
+			}
 			finally
 			{
 				_complete.Set(); 
@@ -61,8 +65,12 @@ namespace ClipboardLib.Sta
 				{
 					if (DontRetryWorkOnFailed) throw;
 
-					Thread.Sleep(1000); Work();
+					Thread.Sleep(1000); Clear();
 				}
+			}
+			catch (Exception)
+			{
+				// An exception left on this background thread would end the process.
 			}
 			finally
 			{
