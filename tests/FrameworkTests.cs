@@ -45,6 +45,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ApmSecureStringEqualsComparesTheCharacters()
+        {
+            var text = new ApmSecureString("abc", false);
+
+            Assert.True(text.Equals(new ApmSecureString("abc", true)));
+            Assert.False(text.Equals(new ApmSecureString("abd", false)));
+            Assert.False(text.Equals(new ApmSecureString("ab", false)));
+        }
+
+        [Fact]
         public void PathHelperNamesSafeFilesUniquely()
         {
             var folder = TestLogging.TempFile("");
@@ -78,6 +88,11 @@ namespace Tests
             Assert.True(PathHelper.FilesDoEqual(new FileInfo(safe), new FileInfo(sameContent)));
             Assert.False(PathHelper.FilesDoEqual(new FileInfo(safe), new FileInfo(sameSize)));
             Assert.False(PathHelper.FilesDoEqual(new FileInfo(safe), new FileInfo(longer)));
+            using (new FileStream(safe, FileMode.Open, FileAccess.Read))
+            {
+                // The file being read elsewhere must not make it look equal to another.
+                Assert.False(PathHelper.FilesDoEqual(new FileInfo(safe), new FileInfo(sameSize)));
+            }
         }
 
         [Fact]

@@ -13,7 +13,7 @@ namespace Tests
     /// </summary>
     public class NistTests
     {
-        private static DateTime GetNistDateAnswering(string answer)
+        private static DateTime GetNistDateAnswering(string answer, int delayMilliseconds = 0)
         {
             var listener = new TcpListener(IPAddress.Loopback, 13);
             listener.Start();
@@ -25,6 +25,7 @@ namespace Tests
                     {
                         using (var client = listener.AcceptTcpClient())
                         {
+                            Thread.Sleep(delayMilliseconds);
                             var bytes = Encoding.ASCII.GetBytes(answer);
                             client.GetStream().Write(bytes, 0, bytes.Length);
                         }
@@ -50,6 +51,14 @@ namespace Tests
         public void GetNistDateReadsTheDaytimeAnswer()
         {
             var date = GetNistDateAnswering("\n60738 25-03-04 05:06:07 00 0 0  50.0 UTC(NIST) * \n");
+
+            Assert.Equal(new DateTime(2025, 3, 4, 5, 6, 7), date);
+        }
+
+        [Fact]
+        public void GetNistDateWaitsForAnAnswerTakingLongerThanAFewMilliseconds()
+        {
+            var date = GetNistDateAnswering("\n60738 25-03-04 05:06:07 00 0 0  50.0 UTC(NIST) * \n", 200);
 
             Assert.Equal(new DateTime(2025, 3, 4, 5, 6, 7), date);
         }

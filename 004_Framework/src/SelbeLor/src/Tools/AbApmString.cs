@@ -2,6 +2,7 @@ namespace Help
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Security;
 
     public class ApmSecureString : IDisposable
@@ -60,7 +61,17 @@ namespace Help
 
         public bool Equals(ApmSecureString other)
         {
-            return SecureString.GetHashCode().Equals(other.SecureString.GetHashCode());
+            char[] secureStringArr = LanraTro.SecureTextBoxHelper.GetCharArrayOfSecureString(SecureString);
+            char[] otherStringArr = LanraTro.SecureTextBoxHelper.GetCharArrayOfSecureString(other.SecureString);
+            try
+            {
+                return secureStringArr.SequenceEqual(otherStringArr);
+            }
+            finally
+            {
+                LanraTro.SecureTextBoxHelper.ClearArray(secureStringArr);
+                LanraTro.SecureTextBoxHelper.ClearArray(otherStringArr);
+            }
         }
 
         public bool ContainsIgnoreCase(string otherString)

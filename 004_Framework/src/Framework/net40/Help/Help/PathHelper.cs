@@ -134,10 +134,17 @@ namespace Help
 
         private static string GetMd5HashFromFile(string fileName)
         {
-            FileStream file = new FileStream(fileName, FileMode.Open);
+            FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             MD5 md5 = new MD5CryptoServiceProvider();
-            byte[] retVal = md5.ComputeHash(file);
-            file.Close();
+            byte[] retVal;
+            try
+            {
+                retVal = md5.ComputeHash(file);
+            }
+            finally
+            {
+                file.Close();
+            }
 
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < retVal.Length; i++)

@@ -117,8 +117,8 @@ namespace Help
                 {
                     // Connect to the server (at port 13) and get the response
                     TcpClient client = new TcpClient(nistServers[random.Next(0, nistServers.Length)], 13);
-                    client.SendTimeout = 15;
-                    client.ReceiveTimeout = 15;
+                    client.SendTimeout = 15 * 1000;
+                    client.ReceiveTimeout = 15 * 1000;
                     string response;
                     using (StreamReader reader = new StreamReader(client.GetStream()))
                     {
