@@ -26,5 +26,16 @@ namespace Tests
             Assert.True(TestLogging.WaitFor(() => TestLogging.ReadLog().Contains("Thread is hanging: ID: " + id), 15000));
             release.Set();
         }
+
+        [Fact]
+        public void WorkItemThatThrowsIsLogged()
+        {
+            TestLogging.Init();
+            var marker = "failing " + Guid.NewGuid().ToString("N");
+
+            CustomThreadPool.QueueUserWorkItem(e => { throw new InvalidOperationException(marker); }, "failing work item");
+
+            Assert.True(TestLogging.WaitFor(() => TestLogging.ReadLog().Contains(marker), 5000));
+        }
     }
 }

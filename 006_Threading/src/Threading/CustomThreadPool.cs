@@ -49,6 +49,8 @@ namespace Threading
         private void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             IsCompleted = true;
+            if (e.Error != null && Log.Logger.ErrorHandler != null)
+                Log.Logger.ErrorHandler.LogException("Thread failed: ID: " + _id, e.Error);
         }
 
         private void DoBackgroundWork(object sender, DoWorkEventArgs e)
