@@ -112,6 +112,7 @@ namespace Tests
             Assert.Contains("Connection string: 'Data Source=" + file + ";FailIfMissing=True'", exception.Message);
             Assert.Contains("Connection state: '" + ConnectionState.Closed + "'", exception.Message);
             Assert.Contains("Connection timeout: '" + connection.ConnectionTimeout + "'", exception.Message);
+            Assert.Equal(exception.Message, ((Exception)exception).Message);
         }
     }
 }

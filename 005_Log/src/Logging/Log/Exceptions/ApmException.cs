@@ -16,7 +16,7 @@ namespace Log.Exceptions
 
         public ApmErrorType ErrorType { get; private set; }
 
-        public ApmException(string message, ApmErrorType errorType)
+        public ApmException(string message, ApmErrorType errorType) : base(message)
         {
             _message = message;
             ErrorType = errorType;
