@@ -61,10 +61,12 @@ namespace Help
 
         public bool Equals(ApmSecureString other)
         {
-            char[] secureStringArr = LanraTro.SecureTextBoxHelper.GetCharArrayOfSecureString(SecureString);
-            char[] otherStringArr = LanraTro.SecureTextBoxHelper.GetCharArrayOfSecureString(other.SecureString);
+            char[] secureStringArr = new char[0];
+            char[] otherStringArr = new char[0];
             try
             {
+                secureStringArr = LanraTro.SecureTextBoxHelper.GetCharArrayOfSecureString(SecureString);
+                otherStringArr = LanraTro.SecureTextBoxHelper.GetCharArrayOfSecureString(other.SecureString);
                 return secureStringArr.SequenceEqual(otherStringArr);
             }
             finally
