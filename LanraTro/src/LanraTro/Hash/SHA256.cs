@@ -34,7 +34,6 @@ namespace LanraTro.Hash
             try
             {
                 unmanagedString = Marshal.SecureStringToBSTR(input);
-                charArray = new char[input.Length];
                 Marshal.Copy(unmanagedString, charArray, 0, input.Length);
             }
             finally
@@ -185,10 +184,7 @@ namespace LanraTro.Hash
         /// <remarks>commonly written as ch(x, y, z) = (x AND y) XOR ((NOT x) AND z)</remarks>
         private UInt32 Ch(UInt32 e, UInt32 f, UInt32 g)
         {
-            var efAnd = e & f;
-            var notXandG = ~e & g;
-
-            return efAnd ^ notXandG;
+            return (e & f) ^ (~e & g);
         }
 
         #endregion
@@ -205,12 +201,7 @@ namespace LanraTro.Hash
         /// </summary>
         private UInt32 Maj(UInt32 a, UInt32 b, UInt32 c)
         {
-            UInt32 axb = a & b;
-            UInt32 axc = a & c;
-            UInt32 bxc = b & c;
-            UInt32 result = axb ^ axc ^ bxc;
-
-            return result;
+            return (a & b) ^ (a & c) ^ (b & c);
         }
 
         #endregion
@@ -340,17 +331,17 @@ namespace LanraTro.Hash
         /// <returns>String of last hash bytes.</returns>
         protected string GenerateResultString()
         {
-            StringBuilder Result = new StringBuilder();
+            StringBuilder result = new StringBuilder();
 
             for (int i = 0; i < 8; i++)
             {
-                Result.Append(String.Format("{0:X2}", (Byte)(H[i] >> 24)));
-                Result.Append(String.Format("{0:X2}", (Byte)(H[i] >> 16)));
-                Result.Append(String.Format("{0:X2}", (Byte)(H[i] >> 8)));
-                Result.Append(String.Format("{0:X2}", (Byte)(H[i])));
+                result.Append(String.Format("{0:X2}", (Byte)(H[i] >> 24)));
+                result.Append(String.Format("{0:X2}", (Byte)(H[i] >> 16)));
+                result.Append(String.Format("{0:X2}", (Byte)(H[i] >> 8)));
+                result.Append(String.Format("{0:X2}", (Byte)(H[i])));
             }
 
-            return Result.ToString();
+            return result.ToString();
         }
 
         /// <summary>
