@@ -307,48 +307,48 @@ namespace LanraTro
             }
         }
 
-        private void OnKeyDownEvent(object sender, System.Windows.Input.KeyEventArgs e)
+        private void OnKeyDownEvent(object sender, KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Left && ShiftIsDown())
+            if (e.Key == Key.Left && ShiftIsDown())
             {
                 _parentControl.MoveCursorToLeftWithShift();
             }
-            else if (e.Key == System.Windows.Input.Key.Right && ShiftIsDown())
+            else if (e.Key == Key.Right && ShiftIsDown())
             {
                 _parentControl.MoveCursorToRigthWithShift();
             }
-            else if (e.Key == System.Windows.Input.Key.Left)
+            else if (e.Key == Key.Left)
             {
                 _parentControl.MoveCursorToLeft();
                 _parentControl.UnmarkAllCharacters();
             }
-            else if (e.Key == System.Windows.Input.Key.Right)
+            else if (e.Key == Key.Right)
             {
                 _parentControl.MoveCursorToRight();
                 _parentControl.UnmarkAllCharacters();
             }
-            else if (e.Key == System.Windows.Input.Key.Home && ShiftIsDown())
+            else if (e.Key == Key.Home && ShiftIsDown())
             {
                 _parentControl.MarkAllCharactersToBeginning();
                 _parentControl.MoveCursorToBeginning();
             }
-            else if (e.Key == System.Windows.Input.Key.End && ShiftIsDown())
+            else if (e.Key == Key.End && ShiftIsDown())
             {
                 _parentControl.MarkAllCharactersEnd();
                 _parentControl.MoveCursorToEnd();
             }
-            else if (e.Key == System.Windows.Input.Key.Home)
+            else if (e.Key == Key.Home)
             {
                 _parentControl.MoveCursorToBeginning();
                 _parentControl.UnmarkAllCharacters();
             }
-            else if (e.Key == System.Windows.Input.Key.End)
+            else if (e.Key == Key.End)
             {
                 _parentControl.MoveCursorToEnd();
                 _parentControl.UnmarkAllCharacters();
 
             }
-            else if (e.Key == System.Windows.Input.Key.Back)
+            else if (e.Key == Key.Back)
             {
                 bool removedMarked = _parentControl.RemoveAllMarkedCharacters();
                 if (!removedMarked)
@@ -357,7 +357,7 @@ namespace LanraTro
                 }
                 _parentControl.UnmarkAllCharacters();
             }
-            else if (e.Key == System.Windows.Input.Key.Delete)
+            else if (e.Key == Key.Delete)
             {
                 bool removedMarked = _parentControl.RemoveAllMarkedCharacters();
                 if (!removedMarked)
@@ -366,11 +366,11 @@ namespace LanraTro
                 }
                 _parentControl.UnmarkAllCharacters();
             }
-            else if (e.Key == System.Windows.Input.Key.Return)
+            else if (e.Key == Key.Return)
             {
                 _parentControl.OnEnterOrTabPressed();
             }
-            else if (e.Key == System.Windows.Input.Key.Tab)
+            else if (e.Key == Key.Tab)
             {
 
                 _parentControl.OnEnterOrTabPressed();
@@ -380,7 +380,7 @@ namespace LanraTro
 
         private static bool ShiftIsDown()
         {
-            return (Keyboard.IsKeyDown(System.Windows.Input.Key.LeftShift) || Keyboard.IsKeyDown(System.Windows.Input.Key.RightShift));
+            return (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift));
         }
 
         private void self_PreviewMouseMove(object sender, MouseEventArgs e)

@@ -17,7 +17,7 @@ namespace LanraTro
 
         private readonly SecureTextBoxCharacterControl _cursor;
 
-        private SecureTextBoxCharacterControl _lastControlClickt;
+        private SecureTextBoxCharacterControl _lastControlClicked;
 
         #endregion
 
@@ -136,11 +136,11 @@ namespace LanraTro
         /// </summary>
         public void UnmarkAllCharacters()
         {
-            foreach (var character in Characters.Where(c => c != _lastControlClickt))
+            foreach (var character in Characters.Where(c => c != _lastControlClicked))
             {
                 character.IsMarked = false;
             }
-            _lastControlClickt = null;
+            _lastControlClicked = null;
         }
 
         public void MarkAllCharactersToBeginning()
@@ -161,7 +161,7 @@ namespace LanraTro
 
         public void SetLastControlClickt(SecureTextBoxCharacterControl control)
         {
-            _lastControlClickt = control;
+            _lastControlClicked = control;
         }
 
         #endregion
