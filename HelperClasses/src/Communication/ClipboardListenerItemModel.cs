@@ -17,7 +17,7 @@ namespace ClipboardBase
         private bool _isX64Process;
         private string _processName;
         private bool _isKnownProcess;
-        private AbSettingsKeeper.SettingsKeeper _sk;
+        private AbSettingsKeeper.SettingsKeeper _settingsKeeper;
 
         private int _processId = Int32.MinValue;
 
@@ -25,10 +25,10 @@ namespace ClipboardBase
 
         #region Constructors
 
-        public ClipboardListenerItemModel(AbSettingsKeeper.SettingsKeeper sk, string filePath, string processName,
+        public ClipboardListenerItemModel(AbSettingsKeeper.SettingsKeeper settingsKeeper, string filePath, string processName,
                                           bool isX64Process, int processId = Int32.MinValue)
         {
-            _sk = sk;
+            _settingsKeeper = settingsKeeper;
             FilePath = filePath;
             ProcessId = processId;
             IsX64Process = isX64Process;
@@ -38,22 +38,21 @@ namespace ClipboardBase
 
         private bool GetProcessIsKnown(string filePath)
         {
-            if (_sk == null)
+            if (_settingsKeeper == null)
             {
                 return false;
             }
-            var entry=_sk.GetEntry(GetKey(filePath));
+            var entry=_settingsKeeper.GetEntry(GetKey(filePath));
             if (entry == null)
             {
                 return false;
             }
-            var value = entry.Value;
-            return !string.IsNullOrEmpty(value) && entry.Value.Equals("1");
+            return !string.IsNullOrEmpty(entry.Value) && entry.Value.Equals("1");
         }
 
         private void SetProcessIsKnown(string filePath, bool value)
         {
-            if (_sk == null)
+            if (_settingsKeeper == null)
             {
                 return;
             }
@@ -62,7 +61,7 @@ namespace ClipboardBase
                 return;
             }
             var entry =new AbSettingsKeeper.SettingEntry(GetKey(filePath), KNOWN_CLIPBOARD_HOOKS, value?"1":"0");
-            _sk.SetEntry(entry);
+            _settingsKeeper.SetEntry(entry);
         }
 
         private static string GetKey(string filePath)

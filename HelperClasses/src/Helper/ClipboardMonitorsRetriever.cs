@@ -49,7 +49,7 @@ namespace ClipboardBase
                 {
                     _logger.Log("Before GetAllClipboardMonitors");   
                 }
-                var returnArray = MessageListener.GetAllClipboardMonitors();    
+                var ids = MessageListener.GetAllClipboardMonitors();    
                 if (_logger!=null)
                 {
                     _logger.Log("After GetAllClipboardMonitors");
@@ -63,7 +63,7 @@ namespace ClipboardBase
                             {
                                 _logger.Log("Before InvokeClipboardMonitorsRetrieved");
                             }
-                            InvokeClipboardMonitorsRetrieved(new ClipboardMonitorsRetriedEventArgs(returnArray));
+                            InvokeClipboardMonitorsRetrieved(new ClipboardMonitorsRetriedEventArgs(ids));
                             if (_logger != null)
                             {
                                 _logger.Log("After InvokeClipboardMonitorsRetrieved");
@@ -113,9 +113,9 @@ namespace ClipboardBase
 
         #region Constructors
 
-        public ClipboardMonitorsRetriedEventArgs(int[] returnArray)
+        public ClipboardMonitorsRetriedEventArgs(int[] ids)
         {
-            Ids = returnArray;
+            Ids = ids;
         }
 
         #endregion

@@ -31,7 +31,7 @@ namespace ClipboardBase
         protected abstract void Work();
         protected abstract void Clear();
 
-        #region Private memberss
+        #region Private members
 
         private readonly ManualResetEvent _complete = new ManualResetEvent(false);
 

@@ -84,9 +84,9 @@ namespace ClipboardBase
             _timer.Elapsed += TimerElapsed;
         }
 
-        public void Start(SettingsKeeper sk)
+        public void Start(SettingsKeeper settingsKeeper)
         {
-            _settingsKeeper = sk;           
+            _settingsKeeper = settingsKeeper;           
             _timer.Start();
 
             CustomThreadPool.QueueUserWorkItem(e =>
@@ -286,12 +286,12 @@ namespace ClipboardBase
                 {
                     return;
                 }
-                var to =from processId in processIds
+                var processes =from processId in processIds
                         select new  {processId, moduleName = GetModuleName((uint)processId)}
-                        into e
-                        select new {e, processName =GetProcessName(e.processId) };
+                        into process
+                        select new {process, processName =GetProcessName(process.processId) };
 
-                returnList = to.Select(e=>new ClipboardListenerItemModel(SettingsKeeper,e.e.moduleName, e.processName, isX64Ids, e.e.processId)).ToList();
+                returnList = processes.Select(p=>new ClipboardListenerItemModel(SettingsKeeper,p.process.moduleName, p.processName, isX64Ids, p.process.processId)).ToList();
 
             }
             finally
@@ -305,8 +305,6 @@ namespace ClipboardBase
 
         private static String GetModuleName(uint processId)
         {
-            var processFileName = String.Empty;
-
             IntPtr hProc = OpenProcess(
                     ProcessAccessFlags.VM_READ | ProcessAccessFlags.QUERY_INFORMATION,
                     true,
@@ -314,13 +312,11 @@ namespace ClipboardBase
 
             var sb = new StringBuilder(256);
 
-            GetModuleFileNameEx(hProc, IntPtr.Zero, sb, 256);
+            GetModuleFileNameEx(hProc, IntPtr.Zero, sb, sb.Capacity);
 
 
             CloseHandle(hProc);
-            processFileName = sb.ToString().Trim();
-
-            return processFileName;
+            return sb.ToString().Trim();
         }
 
         private static String GetProcessName(int processId)
