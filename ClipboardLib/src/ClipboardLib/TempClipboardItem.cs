@@ -10,7 +10,7 @@ namespace ClipboardLib
 {
 	public class TempClipboardItem : IDisposable
 	{
-		private static readonly object s_SnycRoot = new object();
+		private static readonly object s_SyncRoot = new object();
 
 		private static readonly ISet<TempClipboardItem> s_Items = new HashSet<TempClipboardItem>();
 
@@ -22,7 +22,7 @@ namespace ClipboardLib
 		{
 			_wndPtr = wndPtr;
 
-			lock (s_SnycRoot)
+			lock (s_SyncRoot)
 			{
 				s_Items.Add(this);
 			}
@@ -32,7 +32,7 @@ namespace ClipboardLib
 		{
 			Clear();
 
-			lock (s_SnycRoot)
+			lock (s_SyncRoot)
 			{
 				s_Items.Remove(this);
 			}
@@ -42,7 +42,7 @@ namespace ClipboardLib
 		{
 			BlockCleaningClipboardByOtherObjects(this);
 
-			lock (s_SnycRoot)
+			lock (s_SyncRoot)
 			{
 				ClipboardOverwrittenByOtherObject = false;
 				SetText(stringToAdd);
@@ -53,7 +53,7 @@ namespace ClipboardLib
 		{
 			BlockCleaningClipboardByOtherObjects(this);
 
-			lock (s_SnycRoot)
+			lock (s_SyncRoot)
 			{
 				ClipboardOverwrittenByOtherObject = false;
 				SetText(password);
@@ -64,10 +64,10 @@ namespace ClipboardLib
 		{
 			BlockCleaningClipboardByOtherObjects(this);
 
-			lock (s_SnycRoot)
+			lock (s_SyncRoot)
 			{
 				ClipboardOverwrittenByOtherObject = false;
-				var password = new Password((Safe)null);
+				var password = new Password(null);
 				password.SetSecureText(secureString);
 				SetText(password);
 			}
@@ -91,11 +91,11 @@ namespace ClipboardLib
 			helper.Reset();
 		}
 
-		private static void BlockCleaningClipboardByOtherObjects(TempClipboardItem ignotedTempClipboardItem)
+		private static void BlockCleaningClipboardByOtherObjects(TempClipboardItem ignoredTempClipboardItem)
 		{
-			lock (s_SnycRoot)
+			lock (s_SyncRoot)
 			{
-				foreach (TempClipboardItem item in s_Items.Where(item => item != ignotedTempClipboardItem))
+				foreach (TempClipboardItem item in s_Items.Where(item => item != ignoredTempClipboardItem))
 				{
 					item.ClipboardOverwrittenByOtherObject = true;
 				}
@@ -109,7 +109,7 @@ namespace ClipboardLib
 
 			Thread.Sleep(500);
 
-			lock (s_SnycRoot)
+			lock (s_SyncRoot)
 			{
 				string data = DateTime.Now.Ticks.ToString();
 				for (int i = 0; i < 4; i++) data += DateTime.Now.Ticks.ToString();
