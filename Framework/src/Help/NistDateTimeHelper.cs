@@ -32,8 +32,7 @@ namespace Help
             }
 
             var difference = DateTime.Now - DateTime.UtcNow;
-            var now = nistDate + difference;
-            return now;
+            return nistDate + difference;
         }
 
         private static DateTime GetNistDateWithTimeout()

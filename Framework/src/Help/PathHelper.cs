@@ -110,10 +110,8 @@ namespace Help
         /// <returns>true if equal</returns>
         public static bool FilesDoEqual(FileInfo source, FileInfo destination)
         {
-            bool result = false;
-
             // compare filesize first because its faster
-            result = source.Length == destination.Length;
+            bool result = source.Length == destination.Length;
             if (!result)
             {
                 return false;
@@ -136,10 +134,10 @@ namespace Help
         {
             FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             MD5 md5 = new MD5CryptoServiceProvider();
-            byte[] retVal;
+            byte[] hash;
             try
             {
-                retVal = md5.ComputeHash(file);
+                hash = md5.ComputeHash(file);
             }
             finally
             {
@@ -147,9 +145,9 @@ namespace Help
             }
 
             StringBuilder sb = new StringBuilder();
-            for (int i = 0; i < retVal.Length; i++)
+            for (int i = 0; i < hash.Length; i++)
             {
-                sb.Append(retVal[i].ToString("x2"));
+                sb.Append(hash[i].ToString("x2"));
             }
 
             return sb.ToString();
