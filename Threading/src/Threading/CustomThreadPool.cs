@@ -69,8 +69,7 @@ namespace Threading
 
         public bool IsRunningTimeExpired()
         {
-            var runningTimeExpired = (_hasBeenStarted && !IsCompleted && DateTime.Now > _endTime);
-            return runningTimeExpired;
+            return _hasBeenStarted && !IsCompleted && DateTime.Now > _endTime;
         }
 
         public void Kill()
@@ -84,8 +83,8 @@ namespace Threading
 
     public static class CustomThreadPool
     {
-        private static System.Timers.Timer _sTimer;
-        private static bool _sTimerIsRunning;
+        private static System.Timers.Timer s_Timer;
+        private static bool s_TimerIsRunning;
         private static readonly List<CustomThread> s_ThreadList = new List<CustomThread>();
 
         public static void QueueUserWorkItem(WaitCallback waitCallback, string id, long maxRunningTime = long.MaxValue)
@@ -93,7 +92,7 @@ namespace Threading
             TimeSpan maxTimeSpan = new TimeSpan(long.MaxValue);
             if (maxRunningTime < long.MaxValue)
             {
-                maxTimeSpan = new TimeSpan(maxRunningTime * 10000);   // 10 000 ticks in 1 milliseconds
+                maxTimeSpan = new TimeSpan(maxRunningTime * TimeSpan.TicksPerMillisecond);
             }
 
             var customThread = new CustomThread(waitCallback, id, maxTimeSpan);
@@ -107,13 +106,13 @@ namespace Threading
         {
             lock (s_ThreadList)
             {
-                if (!_sTimerIsRunning)
+                if (!s_TimerIsRunning)
                 {
-                    _sTimer = new System.Timers.Timer();
-                    _sTimer.Interval = 5000;
-                    _sTimer.Elapsed += TimerElapsed;
-                    _sTimer.Enabled = true;
-                    _sTimerIsRunning = true;
+                    s_Timer = new System.Timers.Timer();
+                    s_Timer.Interval = 5000;
+                    s_Timer.Elapsed += TimerElapsed;
+                    s_Timer.Enabled = true;
+                    s_TimerIsRunning = true;
                 }
             }
         }
