@@ -132,16 +132,11 @@ namespace Help
 
         private static string GetMd5HashFromFile(string fileName)
         {
-            FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             MD5 md5 = new MD5CryptoServiceProvider();
             byte[] hash;
-            try
+            using (FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 hash = md5.ComputeHash(file);
-            }
-            finally
-            {
-                file.Close();
             }
 
             StringBuilder sb = new StringBuilder();
