@@ -105,7 +105,7 @@ namespace LanraTro
         public bool IsEnabled
         {
             get { return _textBox.IsEnabled; }
-            set { _textBox.Focusable = value;  }
+            set { _textBox.IsEnabled = value;  }
         }
 
         private bool _isDeletable = true;
