@@ -126,6 +126,7 @@ namespace Tests
 
             Assert.Equal("0", new SettingsKeeper(file).GetEntry("KN_CB_PR:/USR/BIN/VIEWER").Value);
             Assert.False(new ClipboardListenerItemModel(new SettingsKeeper(file), "/usr/bin/viewer", "viewer", true).IsKnownProcess);
+            Assert.False(new ClipboardListenerItemModel(new SettingsKeeper(file), null, "viewer", true).IsKnownProcess);
         }
 
         [Fact]

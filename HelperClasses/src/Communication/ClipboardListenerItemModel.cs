@@ -38,7 +38,7 @@ namespace ClipboardBase
 
         private bool GetProcessIsKnown(string filePath)
         {
-            if (_settingsKeeper == null)
+            if (_settingsKeeper == null || string.IsNullOrEmpty(filePath))
             {
                 return false;
             }
