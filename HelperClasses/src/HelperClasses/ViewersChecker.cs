@@ -220,7 +220,13 @@ namespace ClipboardBase
                     proc.StartInfo.UseShellExecute = false;
                     proc.Start();
                     proc.PriorityClass = ProcessPriorityClass.BelowNormal;
-                    proc.WaitForExit(20000);
+                    if (!proc.WaitForExit(20000))
+                    {
+                        // Stop it before it writes on, and read no half-written list.
+                        proc.Kill();
+                        proc.WaitForExit();
+                        File.Delete(outputFileName);
+                    }
                 }
             }
             catch (Exception)
@@ -321,8 +327,18 @@ namespace ClipboardBase
 
         private static String GetProcessName(int processId)
         {
-            var process = Process.GetProcessById(processId);
-            return process.ProcessName;
+            try
+            {
+                using (var process = Process.GetProcessById(processId))
+                {
+                    return process.ProcessName;
+                }
+            }
+            catch (ArgumentException)
+            {
+                // The process has exited since the checker listed it.
+                return string.Empty;
+            }
         }
 
         public void Dispose()
@@ -331,6 +347,7 @@ namespace ClipboardBase
             {
                 _timer.Stop();
                 _timer.Elapsed -= TimerElapsed;
+                _timer.Dispose();
             }
         }
 
