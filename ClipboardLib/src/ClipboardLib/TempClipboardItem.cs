@@ -79,10 +79,11 @@ namespace ClipboardLib
 			helper.Go();
 		}
 
-		private void SetText(string text)
+		private SetClipboardHelper SetText(string text)
 		{
 			var helper = new SetClipboardHelper(_wndPtr, text, null);
 			helper.Go();
+			return helper;
 		}
 
 		private void ClearClipboard()
@@ -113,7 +114,8 @@ namespace ClipboardLib
 			{
 				string data = DateTime.Now.Ticks.ToString();
 				for (int i = 0; i < 4; i++) data += DateTime.Now.Ticks.ToString();
-				SetText(data);
+				// The clipboard is cleared only once it holds the overwriting text.
+				SetText(data).WaitForCompletion();
 
 				ClearClipboard();
 			}

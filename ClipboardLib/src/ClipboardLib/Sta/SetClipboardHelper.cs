@@ -59,9 +59,6 @@ namespace ClipboardLib.Sta
 					array = null;
 				}
 			}
-			catch (Exception)
-			{
-			}
 			finally
 			{
 				if (lockTaken)

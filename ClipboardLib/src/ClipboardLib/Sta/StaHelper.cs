@@ -26,6 +26,11 @@ namespace ClipboardLib.Sta
 			thread.Start();
 		}
 
+		public void WaitForCompletion()
+		{
+			_complete.WaitOne();
+		}
+
 		private void DoWork()
 		{
 			try

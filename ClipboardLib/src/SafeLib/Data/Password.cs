@@ -19,6 +19,7 @@ namespace SafeLib.Data
 
         public void SetSecureText(SecureString secureText)
         {
+            _secureText.Dispose();
             _secureText = secureText.Copy();
         }
 
