@@ -28,6 +28,28 @@ namespace Tests
         }
 
         [Fact]
+        public void HangingNistWorkItemIsKilled()
+        {
+            var ended = new ManualResetEvent(false);
+            var release = new ManualResetEvent(false);
+
+            CustomThreadPool.QueueUserWorkItem(e =>
+            {
+                try
+                {
+                    release.WaitOne();
+                }
+                finally
+                {
+                    ended.Set();
+                }
+            }, "GetNistDate()", 100);
+
+            Assert.True(ended.WaitOne(15000));
+            release.Set();
+        }
+
+        [Fact]
         public void WorkItemThatThrowsIsLogged()
         {
             TestLogging.Init();

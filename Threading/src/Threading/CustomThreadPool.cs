@@ -18,6 +18,8 @@ namespace Threading
         private DateTime _endTime;
         private bool _hasBeenStarted;
         private BackgroundWorker _backgroundWorker;
+        private Thread _workThread;
+        private readonly object _workThreadLock = new object();
         public bool IsCompleted { get; private set; }
 
         public CustomThread(WaitCallback waitCallback, string id, TimeSpan maxRunningTime)
@@ -56,7 +58,27 @@ namespace Threading
         private void DoBackgroundWork(object sender, DoWorkEventArgs e)
         {
             _hasBeenStarted = true;
-            _waitCallback(null);
+            try
+            {
+                try
+                {
+                    _workThread = Thread.CurrentThread;
+                    _waitCallback(null);
+                }
+                finally
+                {
+                    lock (_workThreadLock)
+                    {
+                        _workThread = null;
+                    }
+                }
+            }
+            catch (ThreadAbortException)
+            {
+                // Killed, also when the abort lands just after the finally above: the thread goes on serving the pool.
+                Thread.ResetAbort();
+                e.Cancel = true;
+            }
         }
 
         private void AsyncCallbackMethod(IAsyncResult ar)
@@ -77,6 +99,14 @@ namespace Threading
             if (_backgroundWorker != null && _backgroundWorker.IsBusy)
             {
                 _backgroundWorker.CancelAsync();
+                // The work item can't see the cancellation, so it is ended on its thread.
+                lock (_workThreadLock)
+                {
+                    if (_workThread != null)
+                    {
+                        _workThread.Abort();
+                    }
+                }
             }
         }
     }
