@@ -42,6 +42,10 @@ namespace Tests
             Assert.False(text.IsEmpty());
             Assert.Equal("abcdef", text.ToString());
             Assert.Throws<SecurityException>(() => new ApmSecureString("abc", false).ToString());
+            var owned = new ApmSecureString("abc", false);
+            var secureString = owned.SecureString;
+            owned.Dispose();
+            Assert.Throws<ObjectDisposedException>(() => secureString.Length);
         }
 
         [Fact]
@@ -91,6 +95,11 @@ namespace Tests
             using (new FileStream(safe, FileMode.Open, FileAccess.Read))
             {
                 // The file being read elsewhere must not make it look equal to another.
+                Assert.False(PathHelper.FilesDoEqual(new FileInfo(safe), new FileInfo(sameSize)));
+            }
+            using (new FileStream(sameSize, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                // A file that can't be hashed is not equal to another of its size.
                 Assert.False(PathHelper.FilesDoEqual(new FileInfo(safe), new FileInfo(sameSize)));
             }
         }

@@ -9,6 +9,8 @@ namespace Help
     {
         private readonly bool _isPlainStringEncrypted;
 
+        private readonly bool _ownsSecureString;
+
         private SecureString _secureString;
 
         public ApmSecureString(IEnumerable<char> plainString, bool isPlainStringEncrypted)
@@ -19,6 +21,7 @@ namespace Help
                 _secureString.AppendChar(c);
             }
             _isPlainStringEncrypted = isPlainStringEncrypted;
+            _ownsSecureString = true;
         }
 
         public ApmSecureString(SecureString secureString, bool isPlainStringEncrypted)
@@ -46,6 +49,10 @@ namespace Help
 
         public void Dispose()
         {
+            if (_ownsSecureString && _secureString != null)
+            {
+                _secureString.Dispose();
+            }
             _secureString = null;
         }
 

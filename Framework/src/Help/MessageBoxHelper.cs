@@ -325,7 +325,7 @@ namespace Help
 
         public static void ShowDefaultSafeDownloaded(ITranslator translator, String name)
         {
-            Show(translator.Translate("Der Passwort-Safe '") + name + translator.Translate("' wurde soeben heruntergeladen und als Standard-Passwort-Safe für den Einzelnutzer-Modus eingestellt."), translator.Translate("Standard-Passwort-Safe eingestellt"), MessageBoxButton.OK, MessageBoxImage.Question);
+            Show(translator.Translate("Der Passwort-Safe '") + name + translator.Translate("' wurde soeben heruntergeladen und als Standard-Passwort-Safe für den Einzelnutzer-Modus eingestellt."), translator.Translate("Standard-Passwort-Safe eingestellt"), MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         public static void ShowDontForgetPasswordWarning(ITranslator translator)

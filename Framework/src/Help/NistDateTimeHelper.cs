@@ -90,8 +90,8 @@ namespace Help
 
         public static DateTime GetNistDate()
         {
-            DateTime now = DateTime.Now;
-            Random random = new Random(now.Millisecond);
+            // Workers started in the same millisecond still try the servers in different orders.
+            Random random = new Random(Guid.NewGuid().GetHashCode());
 
             DateTime result = s_DummyDate;
             string[] nistServers =

@@ -126,7 +126,7 @@ namespace Help
             }
             catch (Exception)
             {
-                return true;
+                return false;
             }
         }
 
