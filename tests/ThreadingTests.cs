@@ -20,19 +20,8 @@ namespace Tests
                 started.Set();
                 release.WaitOne();
             }, id, 100);
-
-            Assert.True(started.WaitOne(5000));
-            // The pool checks for hanging work items every 5 seconds.
-            Assert.True(TestLogging.WaitFor(() => TestLogging.ReadLog().Contains("Thread is hanging: ID: " + id), 15000));
-            release.Set();
-        }
-
-        [Fact]
-        public void HangingNistWorkItemIsKilled()
-        {
-            var ended = new ManualResetEvent(false);
-            var release = new ManualResetEvent(false);
-
+            // A hanging GetNistDate() work item is also killed.
+            var nistEnded = new ManualResetEvent(false);
             CustomThreadPool.QueueUserWorkItem(e =>
             {
                 try
@@ -41,11 +30,14 @@ namespace Tests
                 }
                 finally
                 {
-                    ended.Set();
+                    nistEnded.Set();
                 }
             }, "GetNistDate()", 100);
 
-            Assert.True(ended.WaitOne(15000));
+            Assert.True(started.WaitOne(5000));
+            // The pool checks for hanging work items every 5 seconds.
+            Assert.True(TestLogging.WaitFor(() => TestLogging.ReadLog().Contains("Thread is hanging: ID: " + id), 15000));
+            Assert.True(nistEnded.WaitOne(15000));
             release.Set();
         }
 
